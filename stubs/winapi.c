@@ -1,9 +1,10 @@
 /* Stand-in for the Win32 calls that Visicall makes (kernel32, Wtsapi32, advapi32), for Mono on
  * Linux. It has one session, the console's; the process it creates runs the command line through
  * /bin/sh -c, with stubs/explorer standing in for the Windows shell. */
+#include <pthread.h>
 #include <spawn.h>
 #include <stdint.h>
-#include <sys/types.h>
+#include <sys/wait.h>
 
 extern char **environ;
 
@@ -16,6 +17,13 @@ typedef struct
     int dwProcessID;
     int dwThreadID;
 } PROCESS_INFORMATION;
+
+/* Waits for the child so that it leaves no zombie: Mono does not reap it. */
+static void *reap(void *pid)
+{
+    waitpid((pid_t)(intptr_t)pid, 0, 0);
+    return 0;
+}
 
 unsigned int WTSGetActiveConsoleSessionId(void)
 {
@@ -37,9 +45,12 @@ int CreateProcessAsUserW(void *token, const char *applicationName, const char *c
 {
     char *argv[] = { "sh", "-c", (char *)commandLine, 0 };
     pid_t pid;
+    pthread_t reaper;
 
     if (token == 0 || commandLine == 0 || posix_spawn(&pid, "/bin/sh", 0, 0, argv, environ) != 0)
         return 0;
     processInformation->dwProcessID = pid;
+    if (pthread_create(&reaper, 0, reap, (void *)(intptr_t)pid) == 0)
+        pthread_detach(reaper);
     return 1;
 }
