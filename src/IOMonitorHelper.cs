@@ -121,7 +121,10 @@ namespace DraroTra
                 while ( this.IsFileLocked(e.FullPath) ) ;
 
                 // The loop above spins until the file can be opened exclusively, so the move does
-                // not fail while the printer is still writing.
+                // not fail while the printer is still writing. A file deleted or renamed before
+                // that is left alone.
+                if (!File.Exists(e.FullPath)) return;
+
                 File.Move(e.FullPath, fileNewSource);
 
                 // Base64 keeps spaces and quotes in the path from splitting the command line.
@@ -132,8 +135,8 @@ namespace DraroTra
         }
 
         /// <summary>
-        /// Returns true only for an IOException. Any other exception, such as a missing file or
-        /// denied access, reaches the caller.
+        /// Returns true only for an IOException while the file is there; a missing file is not
+        /// locked. Any other exception, such as denied access, reaches the caller.
         /// </summary>
         private Boolean IsFileLocked(String filename)
         {
@@ -147,7 +150,7 @@ namespace DraroTra
             }
             catch(IOException)
             {
-                return true;
+                return File.Exists(filename);
             }
             finally
             {
@@ -161,16 +164,18 @@ namespace DraroTra
 
         private static void TimerCallback(Object sender)
         {
+            try
+            {
                 // Timer ticks can overlap, so the mutex allows only one callback at a time to read
                 // the queue and write fileNameNew.
                 mut.WaitOne();
 
-                LocalPrintServer localPrintServer = new LocalPrintServer();
-                PrintQueue printQueue = localPrintServer.GetPrintQueue("TrueСonf Virtual Printer");
+                using LocalPrintServer localPrintServer = new LocalPrintServer();
+                using PrintQueue printQueue = localPrintServer.GetPrintQueue("TrueСonf Virtual Printer");
                 
                 if (printQueue.NumberOfJobs > 0)
                 {
-                    PrintJobInfoCollection jobs = printQueue.GetPrintJobInfoCollection();
+                    using PrintJobInfoCollection jobs = printQueue.GetPrintJobInfoCollection();
 
                     int num = 0;
                     foreach (PrintSystemJobInfo job in jobs)
@@ -185,7 +190,11 @@ namespace DraroTra
 
                         fileNameNew = job.Name;
 
-                        fileNameNew = fileNameNew.Substring(fileNameNew.LastIndexOf('\\') + 1); // удаляем полный путь, оставляя только имя файла
+                        fileNameNew = fileNameNew.Substring(fileNameNew.LastIndexOfAny(new char[] { '\\', '/' }) + 1); // удаляем полный путь, оставляя только имя файла
+
+                        // A character that no file name may hold, such as ':' or '|' in a web
+                        // page's title, would make the move throw; it becomes '_'.
+                        foreach (char c in Path.GetInvalidFileNameChars()) fileNameNew = fileNameNew.Replace(c, '_');
 
                         int index = fileNameNew.LastIndexOf('.');
 
@@ -197,8 +206,15 @@ namespace DraroTra
                         num++;
                     }
                 }
-
+            }
+            catch (PrintSystemException)
+            {
+                // The spooler or the queue is not there now; the next tick looks again.
+            }
+            finally
+            {
                 mut.ReleaseMutex();
+            }
         }
 
     }

@@ -1,6 +1,7 @@
 // Stand-in for the Windows print spooler (System.Printing), which Mono does not have.
 // The queue named N is the folder N inside the spool folder: $PRINT_SPOOL, or "spool" in the
-// working folder. Each file in it is one queued job, named after the file.
+// working folder; while that folder is missing, the spooler is down. Each file in the queue's
+// folder is one queued job, named after its text, or after the file when it is empty.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -8,17 +9,32 @@ using System.Linq;
 
 namespace System.Printing
 {
-    public class LocalPrintServer
+    public class PrintSystemException : SystemException
+    {
+        public PrintSystemException(string message) : base(message)
+        {
+        }
+    }
+
+    public class LocalPrintServer : IDisposable
     {
         public PrintQueue GetPrintQueue(string name)
         {
             string spool = Environment.GetEnvironmentVariable("PRINT_SPOOL") ?? "spool";
 
+            if (!Directory.Exists(spool))
+            {
+                throw new PrintSystemException("The print spooler is not running: " + spool + " is missing.");
+            }
             return new PrintQueue(Directory.CreateDirectory(Path.Combine(spool, name)));
+        }
+
+        public void Dispose()
+        {
         }
     }
 
-    public class PrintQueue
+    public class PrintQueue : IDisposable
     {
         private readonly DirectoryInfo folder;
 
@@ -36,11 +52,15 @@ namespace System.Printing
         {
             // Oldest job first, as the spooler lists them.
             return new PrintJobInfoCollection(folder.GetFiles().OrderBy(f => f.LastWriteTimeUtc)
-                .Select(f => new PrintSystemJobInfo(f.Name)).ToList());
+                .Select(f => new PrintSystemJobInfo(f.Length > 0 ? File.ReadAllText(f.FullName) : f.Name)).ToList());
+        }
+
+        public void Dispose()
+        {
         }
     }
 
-    public class PrintJobInfoCollection : IEnumerable<PrintSystemJobInfo>
+    public class PrintJobInfoCollection : IEnumerable<PrintSystemJobInfo>, IDisposable
     {
         private readonly List<PrintSystemJobInfo> jobs;
 
@@ -57,6 +77,10 @@ namespace System.Printing
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
+        }
+
+        public void Dispose()
+        {
         }
     }
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace DraroTra.Tests
@@ -34,6 +35,7 @@ namespace DraroTra.Tests
             tracked = Path.Combine(printer, "out.pdf");
             destDir = Path.Combine(root, "printed");
             spool = Path.Combine(root, "spool");
+            Directory.CreateDirectory(spool);
 
             // HKLM\SOFTWARE\DalnoTix\VirtualPrinter as Mono keeps it under MONO_REGISTRY_PATH.
             string key = Path.Combine(root, "registry/LocalMachine/software/dalnotix/virtualprinter");
@@ -84,7 +86,9 @@ namespace DraroTra.Tests
 
             foreach (string job in jobs)
             {
-                File.WriteAllText(Path.Combine(queue, job), "");
+                // A name with a '/' can't be a file's: the file holds it.
+                string file = Path.GetFileName(job);
+                File.WriteAllText(Path.Combine(queue, file), file == job ? "" : job);
             }
             foreach (string name in taken)
             {
@@ -126,6 +130,46 @@ namespace DraroTra.Tests
         }
 
         [Fact]
+        public void WaitsForTheSpoolerWithoutStopping()
+        {
+            Directory.Delete(spool);
+            // The spooler starts half a second after the service's first look at the queue.
+            Task.Run(() =>
+            {
+                WaitFor(() => Directory.Exists(destDir) ? destDir : null);
+                Thread.Sleep(500);
+                Directory.CreateDirectory(spool);
+            });
+
+            Assert.Matches("^report" + timestamp, Path.GetFileName(Print(new[] { "report.docx" })));
+        }
+
+        [Fact]
+        public void LetsGoOfAPrintThatIsGoneBeforeItCanBeMoved()
+        {
+            Start();
+            File.WriteAllBytes(tracked, pdf);
+            File.Delete(tracked);
+            Thread.Sleep(500);
+
+            long ticks = CpuTicks();
+            Thread.Sleep(1000);
+
+            // Idle, it polls the queue for a few ticks a second; spinning, it takes a hundred.
+            Assert.InRange(CpuTicks() - ticks, 0, 50);
+        }
+
+        /// <summary>
+        /// The service's CPU time in clock ticks, from /proc (Mono reports none for a child).
+        /// </summary>
+        private long CpuTicks()
+        {
+            string[] stat = File.ReadAllText("/proc/" + service.Id + "/stat").Split(')')[1].Split(' ');
+
+            return long.Parse(stat[12]) + long.Parse(stat[13]);
+        }
+
+        [Fact]
         public void StopsOnSigtermAndLeavesLaterPrintsAlone()
         {
             Start();
@@ -164,6 +208,7 @@ namespace DraroTra.Tests
         [Theory]
         [InlineData("file", "first.docx", "second.docx")]
         [InlineData("report", @"C:\docs\report.docx")]
+        [InlineData("report", "../report.docx")]
         [InlineData("notes.backup", "notes.backup")]
         public void NamesThePrintAfterTheQueue(string name, params string[] jobs)
         {
