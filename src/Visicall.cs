@@ -23,6 +23,7 @@ namespace DraroTra
             public int dwX;
             public int dwY;
             public int dwXSize;
+            public int dwYSize;
             public int dwXCountChars;
             public int dwYCountChars;
             public int dwFillAttribute;
@@ -62,6 +63,8 @@ namespace DraroTra
         private static extern uint WTSQueryUserToken(uint SessionId, ref IntPtr phToken);
         [DllImport("kernel32.dll")]
         public static extern uint WTSGetActiveConsoleSessionId();
+        [DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr hObject);
 
 
         #endregion
@@ -84,8 +87,8 @@ namespace DraroTra
             WTSQueryUserToken(WTSGetActiveConsoleSessionId(), ref token);
 
             // Runs explorer in that user's session with the encoded argument, so the launch goes
-            // to the interactive desktop and not to the service session. Return values and the
-            // handles in pi are not checked or closed.
+            // to the interactive desktop and not to the service session. Return values are not
+            // checked.
             CreateProcessAsUser(token,// Заполняем PROCESS_INFORMATION и SECURITY_ATTRIBUTES и запускаем процесс как пользовательский 
                      null,
                      "explorer "+ _path,
@@ -98,6 +101,9 @@ namespace DraroTra
                      ref si,
                      out pi);
 
+            CloseHandle(pi.hThread);
+            CloseHandle(pi.hProcess);
+            CloseHandle(token);
         }
 
    }

@@ -25,6 +25,11 @@ static void *reap(void *pid)
     return 0;
 }
 
+int CloseHandle(void *handle)
+{
+    return handle != 0;
+}
+
 unsigned int WTSGetActiveConsoleSessionId(void)
 {
     return CONSOLE_SESSION;
