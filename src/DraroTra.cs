@@ -33,6 +33,9 @@ namespace DraroTra
            
             String trackedFile = (String)SubKey.GetValue(trackedFileVal);
 
+            SubKey.Close();
+            BaseKey.Close();
+
             iomh = new IOMonitorHelper();
 
             iomh.StartMonitor(trackedFile, destDir);

@@ -23,10 +23,10 @@ namespace DraroTra
                     {
                         case "install":
                         case "i":
-                            SelfInstaller.InstallMe(); return;
+                            Environment.ExitCode = SelfInstaller.InstallMe() ? 0 : 1; return;
                         case "uninstall":
                         case "u":
-                            SelfInstaller.UninstallMe(); return;
+                            Environment.ExitCode = SelfInstaller.UninstallMe() ? 0 : 1; return;
                         default:
                             return;
                     }

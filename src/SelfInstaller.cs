@@ -27,15 +27,15 @@ namespace DraroTra
             return true;
         }
         /// <summary>
-        /// Stops the service before unregistering it. If the service is not running, Stop throws,
-        /// so uninstall is skipped and false is returned.
+        /// Stops the service, unless it is stopped already, before unregistering it. Any failure
+        /// returns false.
         /// </summary>
         public static bool UninstallMe()
         {
             try
             {
                 ServiceController sc = new ServiceController("IxlaNia");
-                sc.Stop();
+                if (sc.Status != ServiceControllerStatus.Stopped) sc.Stop();
                 
                 ManagedInstallerClass.InstallHelper(new string[] { "/u", _exePath });
             }
