@@ -16,7 +16,17 @@ namespace System.Printing
         }
     }
 
-    public class LocalPrintServer : IDisposable
+    /// <summary>
+    /// What the spooler's objects share: a Dispose, with no handles here to release.
+    /// </summary>
+    public abstract class PrintSystemObject : IDisposable
+    {
+        public void Dispose()
+        {
+        }
+    }
+
+    public class LocalPrintServer : PrintSystemObject
     {
         public PrintQueue GetPrintQueue(string name)
         {
@@ -28,13 +38,9 @@ namespace System.Printing
             }
             return new PrintQueue(Directory.CreateDirectory(Path.Combine(spool, name)));
         }
-
-        public void Dispose()
-        {
-        }
     }
 
-    public class PrintQueue : IDisposable
+    public class PrintQueue : PrintSystemObject
     {
         private readonly DirectoryInfo folder;
 
@@ -54,13 +60,9 @@ namespace System.Printing
             return new PrintJobInfoCollection(folder.GetFiles().OrderBy(f => f.LastWriteTimeUtc)
                 .Select(f => new PrintSystemJobInfo(f.Length > 0 ? File.ReadAllText(f.FullName) : f.Name)).ToList());
         }
-
-        public void Dispose()
-        {
-        }
     }
 
-    public class PrintJobInfoCollection : IEnumerable<PrintSystemJobInfo>, IDisposable
+    public class PrintJobInfoCollection : PrintSystemObject, IEnumerable<PrintSystemJobInfo>
     {
         private readonly List<PrintSystemJobInfo> jobs;
 
@@ -77,10 +79,6 @@ namespace System.Printing
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
-        }
-
-        public void Dispose()
-        {
         }
     }
 
