@@ -82,7 +82,7 @@ namespace DraroTra
             fsw.NotifyFilter |= NotifyFilters.FileName;
             fsw.NotifyFilter |= NotifyFilters.Attributes;
 
-            fsw.Created += new FileSystemEventHandler(fsw_eventHandler);
+            fsw.Created += new FileSystemEventHandler(fsw_Created);
 
             fsw.EnableRaisingEvents = true;
 
@@ -102,21 +102,21 @@ namespace DraroTra
             }
         }
 
-        private void fsw_eventHandler(object sender, FileSystemEventArgs e)
+        private void fsw_Created(object sender, FileSystemEventArgs e)
         {
             if (e.ChangeType == WatcherChangeTypes.Created)
             {
                 // The job name plus a timestamp, e.g. "report_2020-01-02_03-04-05". On a clash,
                 // "_1", "_2", and so on are added.
-                String fileNewSource = pathRes + fileNameNew + System.DateTime.Now.ToString("_yyyy-MM-dd_HH-mm-ss");
+                String fileNewPath = pathRes + fileNameNew + System.DateTime.Now.ToString("_yyyy-MM-dd_HH-mm-ss");
                 
-                if(File.Exists(fileNewSource + ".pdf"))
+                if(File.Exists(fileNewPath + ".pdf"))
                 {
-                    while (File.Exists(fileNewSource + "_" + ++this.fileIndex + ".pdf")) ;
-                    fileNewSource += "_" + fileIndex;
+                    while (File.Exists(fileNewPath + "_" + ++this.fileIndex + ".pdf")) ;
+                    fileNewPath += "_" + fileIndex;
                 }
 
-                fileNewSource += ".pdf";
+                fileNewPath += ".pdf";
 
                 while ( this.IsFileLocked(e.FullPath) ) ;
 
@@ -125,12 +125,12 @@ namespace DraroTra
                 // that is left alone.
                 if (!File.Exists(e.FullPath)) return;
 
-                File.Move(e.FullPath, fileNewSource);
+                File.Move(e.FullPath, fileNewPath);
 
                 // Base64 keeps spaces and quotes in the path from splitting the command line.
-                String memPath = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(fileNewSource)); // В этой переменной хранится закодированный путь
+                String encodedPath = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(fileNewPath)); // В этой переменной хранится закодированный путь
   
-                Visicall.SendVisiCall("\"dalnotix:&remoteprint=" + memPath +   "\"");
+                Visicall.SendVisiCall("\"dalnotix:&remoteprint=" + encodedPath +   "\"");
             }
         }
 
