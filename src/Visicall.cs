@@ -54,7 +54,7 @@ namespace DraroTra
             IntPtr lpThreadAttributes,
             bool bInheritHandle,
             int dwCreationFlags,
-            IntPtr lpEnvrionment,
+            IntPtr lpEnvironment,
             IntPtr lpCurrentDirectory,
             ref STARTUPINFO lpStartupInfo,
             out PROCESS_INFORMATION lpProcessInformation
@@ -73,12 +73,10 @@ namespace DraroTra
         {
 
             STARTUPINFO si = new STARTUPINFO(); // Cоздадим нововый  процесс
-            si = new STARTUPINFO();
             // The native call reads cb to check the structure's size, so it must be set before the
             // call.
             si.cb = Marshal.SizeOf(si);
             PROCESS_INFORMATION pi = new PROCESS_INFORMATION();
-            pi = new PROCESS_INFORMATION();
             IntPtr token = IntPtr.Zero; // Получим Token текущей сессии ( IntPtr.Zero для локальной сессии, >0 для терминального сервера)
 
 
